@@ -1,0 +1,29 @@
+using NorneTro.Models;
+using System;
+using System.Web;
+using System.Web.Mvc;
+
+namespace NorneTro.Controllers
+{
+    public class ComplaintController : Controller
+    {
+        public ActionResult Index()
+        {
+            return View();
+        }
+
+
+        public void SaveData(Complaint fileData)
+        {
+            try
+            {
+                Repository.Complaint complaintrepos = new Repository.Complaint();
+                complaintrepos.Insert(fileData);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Web;
+using System.Web.Mvc;
+using NorneTro.Models;
+
+namespace NorneTro.Controllers
+{
+    public class ContactUsController : Controller
+    {
+        public ActionResult Index()
+        {
+            return View();
+        }
+
+        /// <summary>
+        /// Method to send mail for briging attention
+        /// </summary>
+        /// <param name="fileData"></param>
+        public void SaveData(Complaint fileData)
+        {
+            try
+            {
+                Repository.ContactUs complaintrepos = new Repository.ContactUs();
+                complaintrepos.SendMail(fileData);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+    }
+}

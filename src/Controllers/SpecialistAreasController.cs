@@ -1,0 +1,31 @@
+using System.Web;
+using System.Web.Mvc;
+
+namespace NorneTro.Controllers
+{
+    public class SpecialistAreasController : Controller
+    {
+        public ActionResult Shipyards()
+        {
+            return View();
+        }
+
+        public ActionResult EnergyPowerAndNaturalResources()
+        {
+            return View();
+        }
+
+        public ActionResult PortsAndTerminals()
+        {
+            return View();
+        }
+
+        public ActionResult PropertyAndConstruction()
+        {
+            return View();
+        }
+
+       
+
+    }
+}
