@@ -1,0 +1,48 @@
+// Talks HTTP to the site that `./run.sh test` started, and reads the mails that it sent from the Maildir of the SMTP stand-in.
+using System.Net;
+using Xunit;
+
+namespace NorneTro.Tests;
+
+public class SiteTests
+{
+    static readonly HttpClient Site = new() { BaseAddress = new Uri("http://localhost:8080/"), Timeout = TimeSpan.FromMinutes(2) };
+
+    static Task<HttpResponseMessage> Post(string path, Dictionary<string, string> form) => Site.PostAsync(path, new FormUrlEncodedContent(form));
+
+    static string NewAddress() => Guid.NewGuid().ToString("N") + "@example.com";
+
+    // Every mail in the Maildir whose To header is the address, as its whole text.
+    static List<string> MailsTo(string address) =>
+        Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("MAILDIR")!, "new"))
+            .Select(File.ReadAllText)
+            .Where(mail => mail.Contains($"\nTo: {address}\n"))
+            .ToList();
+
+    static int Count(string text, string part) => text.Split(part).Length - 1;
+
+    [Theory]
+    [InlineData("", "Home")]
+    [InlineData("AboutUs", "About Us")]
+    [InlineData("NewsAndEvents", "News and Events")]
+    [InlineData("Reinsurance", "Reinsurance")]
+    [InlineData("Products/Property", "Property")]
+    [InlineData("Products/Marine", "Marine")]
+    [InlineData("Products/EmployeeBenefits", "Employee Benefits")]
+    [InlineData("Products/LiabilityAndCredit", "Liability and Credit")]
+    [InlineData("Products/Miscellanous", "Miscellaneous")]
+    [InlineData("Services/INDUSTRY", "Industry")]
+    [InlineData("Services/Approach", "Approach")]
+    [InlineData("Services/People", "People")]
+    [InlineData("Services/GlobalServiceCapability", "Global Service Capability")]
+    [InlineData("SpecialistAreas/Shipyards", "Shipyards")]
+    [InlineData("SpecialistAreas/EnergyPowerAndNaturalResources", "Energy, Power and Natural Resources")]
+    [InlineData("SpecialistAreas/PortsAndTerminals", "Ports and Terminals")]
+    [InlineData("SpecialistAreas/PropertyAndConstruction", "Property and Construction")]
+    public async Task PageOpensWithItsTitleAndTheHomePageLinksToIt(string path, string title)
+    {
+        var page = await Site.GetStringAsync(path);
+        Assert.Contains($"<title>{WebUtility.HtmlEncode(title)} - NorneTro</title>", page);
+        Assert.Contains($"href=\"/{path}\"", await Site.GetStringAsync(""));
+    }
+}
