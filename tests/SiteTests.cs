@@ -39,10 +39,49 @@ public class SiteTests
     [InlineData("SpecialistAreas/EnergyPowerAndNaturalResources", "Energy, Power and Natural Resources")]
     [InlineData("SpecialistAreas/PortsAndTerminals", "Ports and Terminals")]
     [InlineData("SpecialistAreas/PropertyAndConstruction", "Property and Construction")]
+    [InlineData("Complaint", "Complaint")]
     public async Task PageOpensWithItsTitleAndTheHomePageLinksToIt(string path, string title)
     {
         var page = await Site.GetStringAsync(path);
         Assert.Contains($"<title>{WebUtility.HtmlEncode(title)} - NorneTro</title>", page);
         Assert.Contains($"href=\"/{path}\"", await Site.GetStringAsync(""));
+    }
+
+    static Dictionary<string, string> Complaint(string email, string policyNo, string claimNo) => new()
+    {
+        ["Category"] = "Claims", ["BrokersOfficeWhereComplaintReceive"] = "Oslo", ["PolicyNo"] = policyNo, ["ClaimNo"] = claimNo,
+        ["ComplaintantName"] = "Kari Nordmann", ["BriefSummaryOfComplaint"] = "Claim settled late", ["EmailID"] = email,
+    };
+
+    static string ComplaintNumber(string mail)
+    {
+        var subject = mail.Split('\n').Single(line => line.StartsWith("Subject: "));
+        Assert.StartsWith("Subject: ZensaTec Complaint", subject);
+        return subject.Substring("Subject: ZensaTec Complaint".Length);
+    }
+
+    [Fact]
+    public async Task ComplaintIsStoredAndAcknowledgedByMailWithANewNumber()
+    {
+        string first = NewAddress(), second = NewAddress();
+        Assert.Equal(HttpStatusCode.OK, (await Post("Complaint/SaveData", Complaint(first, "POL-17", "CL-4"))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Post("Complaint/SaveData", Complaint(second, "POL-18", "CL-5"))).StatusCode);
+
+        var mail = Assert.Single(MailsTo(first));
+        var number = ComplaintNumber(mail);
+        Assert.Contains($"complaint no. {number} of {DateTime.Now:dd/MM/yyyy}", mail);
+        Assert.Contains("Kari Nordmann", mail);
+        Assert.Contains("Complaint for: Claims", mail);
+        Assert.Contains("Reference no.: POL-17", mail);
+        Assert.Contains("Claim settled late", mail);
+        Assert.NotEqual(number, ComplaintNumber(Assert.Single(MailsTo(second))));
+    }
+
+    [Fact]
+    public async Task ComplaintWithoutPolicyAndClaimNumberIsAcknowledgedWithAnEmptyReference()
+    {
+        var email = NewAddress();
+        Assert.Equal(HttpStatusCode.OK, (await Post("Complaint/SaveData", Complaint(email, "", ""))).StatusCode);
+        Assert.Contains("Reference no.: <br />", Assert.Single(MailsTo(email)));
     }
 }
