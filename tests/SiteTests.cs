@@ -40,6 +40,7 @@ public class SiteTests
     [InlineData("SpecialistAreas/PortsAndTerminals", "Ports and Terminals")]
     [InlineData("SpecialistAreas/PropertyAndConstruction", "Property and Construction")]
     [InlineData("Complaint", "Complaint")]
+    [InlineData("ContactUs", "Contact Us")]
     public async Task PageOpensWithItsTitleAndTheHomePageLinksToIt(string path, string title)
     {
         var page = await Site.GetStringAsync(path);
@@ -83,5 +84,39 @@ public class SiteTests
         var email = NewAddress();
         Assert.Equal(HttpStatusCode.OK, (await Post("Complaint/SaveData", Complaint(email, "", ""))).StatusCode);
         Assert.Contains("Reference no.: <br />", Assert.Single(MailsTo(email)));
+    }
+
+    static Dictionary<string, string> Enquiry(string email, string name) => new()
+    {
+        ["FullName"] = name, ["EmailID"] = email, ["PhoneNo"] = "+47 1234", ["ContactMe"] = "Marine", ["Remark"] = "Cargo & hull \"cover\"",
+    };
+
+    [Fact]
+    public async Task EnquiryIsMailedToTheCompanyAndAnsweredToTheSender()
+    {
+        var email = NewAddress();
+        var name = "Ola & " + Guid.NewGuid().ToString("N");
+        Assert.Equal(HttpStatusCode.OK, (await Post("ContactUs/SaveData", Enquiry(email, name))).StatusCode);
+
+        var enquiry = Assert.Single(MailsTo("contact@nornetro.example"), mail => mail.Contains(name));
+        Assert.Contains($"\nFrom: {email}\n", enquiry);
+        Assert.Contains($"\nSubject: Marine - {name}\n", enquiry);
+        Assert.Contains("Cargo &amp; hull &quot;cover&quot;", enquiry);
+        Assert.Contains($"Name : {WebUtility.HtmlEncode(name)}<br />Email : {email}<br />Mobile No. +47 1234", enquiry);
+
+        var reply = Assert.Single(MailsTo(email));
+        Assert.Contains($"Dear {WebUtility.HtmlEncode(name)},", reply);
+        Assert.Contains("Mobile: +47 1234", reply);
+        Assert.Contains($"Email: {email}", reply);
+        Assert.Equal(1, Count(reply, "Cargo &amp; hull &quot;cover&quot;"));
+        Assert.Equal(1, Count(reply, "Regards,<br />NorneTro"));
+    }
+
+    [Fact]
+    public async Task EnquiryWithoutEmailAddressFailsAndSendsNoMail()
+    {
+        var name = "Ola " + Guid.NewGuid().ToString("N");
+        Assert.NotEqual(HttpStatusCode.OK, (await Post("ContactUs/SaveData", Enquiry("", name))).StatusCode);
+        Assert.DoesNotContain(MailsTo("contact@nornetro.example"), mail => mail.Contains(name));
     }
 }

@@ -84,7 +84,7 @@ namespace NorneTro.Repository
                 body.Replace("@Mobile", HttpUtility.HtmlEncode(fileData.PhoneNo));
                 body.Replace("@Email", HttpUtility.HtmlEncode(fileData.EmailID));
                 body.Replace("@Message", HttpUtility.HtmlEncode(fileData.Remark));
-                body.Replace("@Signature", body.ToString());
+                body.Replace("@Signature", System.IO.File.ReadAllText(System.Web.HttpContext.Current.Server.MapPath("../Email Template/Signature1.html")));
 
                 MailMessage Mail = new MailMessage();
 
