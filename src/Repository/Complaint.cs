@@ -67,12 +67,15 @@ namespace NorneTro.Repository
                 if (resultID != 0)
                 {
                     SendAckMail(resultID);                   
-                    con.Close();
                 }
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                con?.Close();
             }
 
             return true;
@@ -80,9 +83,9 @@ namespace NorneTro.Repository
 
         private void SendAckMail(Int64 ComplaintID)
         {
+            SqlConnection conn = null;
             try
             {
-                SqlConnection conn = null;
                 SqlCommand command = new SqlCommand();
                 DataTable dt = new DataTable();
                 conn = new SqlConnection(ConfigurationManager.ConnectionStrings["dbConnection"].ConnectionString);
@@ -147,6 +150,10 @@ namespace NorneTro.Repository
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                conn?.Close();
             }
         }
     }
