@@ -145,6 +145,7 @@ namespace NorneTro.Repository
                 smtpClient.Credentials = new System.Net.NetworkCredential(strUserName, strPassword);
                 smtpClient.Send(Mail);
                 Mail.Dispose();
+                smtpClient.Dispose();
                 
             }
             catch (Exception ex)

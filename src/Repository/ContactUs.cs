@@ -59,6 +59,7 @@ namespace NorneTro.Repository
                 smtpClient.Credentials = new System.Net.NetworkCredential(strUserName, strPassword);
                 smtpClient.Send(Mail);
                 Mail.Dispose();
+                smtpClient.Dispose();
 
                 GenerateEmail(fileData);
             }
@@ -106,6 +107,7 @@ namespace NorneTro.Repository
                 smtpClient.Credentials = new System.Net.NetworkCredential(strUserName, strPassword);
                 smtpClient.Send(Mail);
                 Mail.Dispose();
+                smtpClient.Dispose();
 
 
             }
