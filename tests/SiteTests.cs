@@ -1,4 +1,5 @@
 // Talks HTTP to the site that `./run.sh test` started, and reads the mails that it sent from the Maildir of the SMTP stand-in.
+using System.Diagnostics;
 using System.Net;
 using Xunit;
 
@@ -8,7 +9,22 @@ public class SiteTests
 {
     static readonly HttpClient Site = new() { BaseAddress = new Uri("http://localhost:8080/"), Timeout = TimeSpan.FromMinutes(2) };
 
-    static Task<HttpResponseMessage> Post(string path, Dictionary<string, string> form) => Site.PostAsync(path, new FormUrlEncodedContent(form));
+    // Posts a form with the captcha code of a new image, as a person reads it (here tesseract), unless the form has one.
+    static async Task<HttpResponseMessage> Post(string path, Dictionary<string, string> form)
+    {
+        if (!form.ContainsKey("CaptchaCode")) form["CaptchaCode"] = await CaptchaCode();
+        return await Site.PostAsync(path, new FormUrlEncodedContent(form));
+    }
+
+    static async Task<string> CaptchaCode()
+    {
+        var image = Path.GetTempFileName();
+        await File.WriteAllBytesAsync(image, await Site.GetByteArrayAsync("Captcha"));
+        using var ocr = Process.Start(new ProcessStartInfo("tesseract", $"{image} - --psm 7") { RedirectStandardOutput = true })!;
+        var text = await ocr.StandardOutput.ReadToEndAsync();
+        File.Delete(image);
+        return new string(text.Where(char.IsDigit).ToArray());
+    }
 
     static string NewAddress() => Guid.NewGuid().ToString("N") + "@example.com";
 
@@ -118,5 +134,20 @@ public class SiteTests
         var name = "Ola " + Guid.NewGuid().ToString("N");
         Assert.NotEqual(HttpStatusCode.OK, (await Post("ContactUs/SaveData", Enquiry("", name))).StatusCode);
         Assert.DoesNotContain(MailsTo("contact@nornetro.example"), mail => mail.Contains(name));
+    }
+
+    [Theory]
+    [InlineData("Complaint/SaveData")]
+    [InlineData("ContactUs/SaveData")]
+    public async Task FormIsSentOnlyWithTheCaptchaCodeOfItsImageAndOnlyOnce(string path)
+    {
+        var email = NewAddress();
+        var form = path.StartsWith("Complaint") ? Complaint(email, "POL-19", "CL-6") : Enquiry(email, "Ola");
+        form["CaptchaCode"] = "";
+        Assert.NotEqual(HttpStatusCode.OK, (await Post(path, form)).StatusCode);
+        form["CaptchaCode"] = await CaptchaCode();
+        Assert.Equal(HttpStatusCode.OK, (await Post(path, form)).StatusCode);
+        Assert.NotEqual(HttpStatusCode.OK, (await Post(path, form)).StatusCode);
+        Assert.Single(MailsTo(email));
     }
 }

@@ -17,6 +17,10 @@ namespace NorneTro.Controllers
         {
             try
             {
+                if (!CaptchaController.IsCaptchaCode(Session, fileData.CaptchaCode))
+                {
+                    throw new HttpException(400, "The captcha code is wrong");
+                }
                 Repository.Complaint complaintrepos = new Repository.Complaint();
                 complaintrepos.Insert(fileData);
             }

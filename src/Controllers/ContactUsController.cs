@@ -20,6 +20,10 @@ namespace NorneTro.Controllers
         {
             try
             {
+                if (!CaptchaController.IsCaptchaCode(Session, fileData.CaptchaCode))
+                {
+                    throw new HttpException(400, "The captcha code is wrong");
+                }
                 Repository.ContactUs complaintrepos = new Repository.ContactUs();
                 complaintrepos.SendMail(fileData);
             }
