@@ -24,8 +24,8 @@ namespace NorneTro.Controllers
                 {
                     throw new HttpException(400, "The captcha code is wrong");
                 }
-                Repository.ContactUs complaintrepos = new Repository.ContactUs();
-                complaintrepos.SendMail(fileData);
+                Repository.ContactUs contactUsRepos = new Repository.ContactUs();
+                contactUsRepos.SendMail(fileData);
             }
             catch (Exception ex)
             {
